@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
 using KSASplashScreen.Example;
@@ -14,7 +15,7 @@ for (int frame = 1; frame <= frames; frame++)
 host.Unload();
 Print($"frame {frames + 1}, after the unload", host.DrawFrame(seconds));
 
-static void Print(string title, System.Collections.Generic.List<string> lines)
+static void Print(string title, List<string> lines)
 {
     Console.WriteLine($"--- {title} ---");
     lines.ForEach(Console.WriteLine);
