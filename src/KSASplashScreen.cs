@@ -89,8 +89,8 @@ namespace KSASplashScreen
             // Textures load in reverse list order, so the first slide shown (the last entry) is
             // the first to become ready. With 11 slides, load count 0 gives slot 10 and load count
             // 10 gives slot 0.
-            int careerSlot = s_slides.Length - 1 - s_loadCount;
-            var slide = s_slides[careerSlot];
+            int slot = s_slides.Length - 1 - s_loadCount;
+            var slide = s_slides[slot];
             try
             {
                 string assetsDir = Path.Combine(
@@ -258,11 +258,11 @@ namespace KSASplashScreen
             // Images go on the background draw list, so they render beneath the window's overlay,
             // spinner and text.
             ImDrawListPtr bgList = ImGui.GetBackgroundDrawList();
-            float2 pos1 = new float2(pos.X + size.X, pos.Y + size.Y);
+            float2 imageEnd = new float2(pos.X + size.X, pos.Y + size.Y);
             bgList.AddImage(
                 tex.Handle,
                 pos,
-                pos1,
+                imageEnd,
                 new float2(0f, 0f),
                 new float2(1f, 1f),
                 (ImColor8)ImGui.ColorConvertFloat4ToU32(new float4(1f, 1f, 1f, alpha))
